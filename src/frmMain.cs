@@ -1001,7 +1001,7 @@ namespace readerdiag
         private bool getDriverFile(string serviceName, ref string driverFile)
         {
             RegistryKey key;
-            RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+            RegistryKey baseKey = Registry.LocalMachine;
             string name = "System\\CurrentControlSet\\Services\\" + serviceName;
             key = baseKey.OpenSubKey(name);
             driverFile = (string)key.GetValue("ImagePath");
@@ -1091,7 +1091,7 @@ namespace readerdiag
             try
             {
                 RegistryKey key;
-                RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+                RegistryKey baseKey = Registry.LocalMachine;
                 string name = @"Software\Microsoft\Cryptography\Calais\SmartCards\" + cardName;
                 key = baseKey.OpenSubKey(name);
                 string crypto = (string)key.GetValue("Crypto Provider");
@@ -1121,7 +1121,7 @@ namespace readerdiag
         private bool checkForAdditionalDrivers()
         {
             RegistryKey key;
-            RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+            RegistryKey baseKey = Registry.LocalMachine;
             string name = @"Software\Microsoft\Windows\CurrentVersion\SharedDlls";
             key = baseKey.OpenSubKey(name);
             string[] valueNames = key.GetValueNames();
@@ -1399,7 +1399,7 @@ namespace readerdiag
         private bool listReaders()
         {
             RegistryKey key;
-            RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+            RegistryKey baseKey = Registry.LocalMachine;
             string name = @"Software\Microsoft\Cryptography\Calais\Readers";
             key = baseKey.OpenSubKey(name);
             string[] subKeyNames = key.GetSubKeyNames();
@@ -1443,7 +1443,7 @@ namespace readerdiag
         private bool listReaders1()
         {
             RegistryKey key;
-            RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+            RegistryKey baseKey = Registry.LocalMachine;
             string name = @"Software\Microsoft\Cryptography\Calais\Readers";
             key = baseKey.OpenSubKey(name);
             string[] subKeyNames = key.GetSubKeyNames();
@@ -1481,7 +1481,7 @@ namespace readerdiag
         private bool listSmartCards()
         {
             RegistryKey key;
-            RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+            RegistryKey baseKey = Registry.LocalMachine;
             string name = @"Software\Microsoft\Cryptography\Calais\SmartCards";
             key = baseKey.OpenSubKey(name);
             string[] subKeyNames = key.GetSubKeyNames();
@@ -1532,7 +1532,7 @@ namespace readerdiag
         private bool listSmartDrivers()
         {
             RegistryKey key;
-            RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+            RegistryKey baseKey = Registry.LocalMachine;
             string name = @"SYSTEM\CurrentControlset\Enum\USB";
             key = baseKey.OpenSubKey(name);
             string[] subKeyNames = key.GetSubKeyNames();
@@ -1778,7 +1778,7 @@ namespace readerdiag
             try
             {
                 RegistryKey subkey;
-                RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+                RegistryKey baseKey = Registry.LocalMachine;
                 string name = @"Software\Microsoft\Cryptography\Calais\SmartCards";
                 // CreateSubKey is used only to make sure the key exists; it is then reopened
                 // writable for the values.
