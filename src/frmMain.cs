@@ -185,6 +185,7 @@ namespace readerdiag
             else
             {
                 item.SubItems.Add("NO CARD");
+                item.SubItems.Add(readerName);
             }
             this.listCurrentCards.Items.Add(item);
         }
