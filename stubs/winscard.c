@@ -96,12 +96,18 @@ uint32_t SCardGetStatusChange(int32_t hContext, int32_t dwTimeout, WIN_READERSTA
 
 /* The ANSI SCardStatus. The reader name goes in and is never written; the ATR comes back in the
  * 257-byte buffer, and the state as Windows numbers it (the index of pcsc-lite's highest bit). */
-int32_t SCardStatusA(int32_t hCard, const char *szReaderName, int32_t *pcchReaderLen, int32_t *pdwState, int32_t *pdwProtocol, unsigned char *pbAtr, int32_t *pcbAtrLen)
+static LONG status(int32_t hCard, DWORD *readerLength, DWORD *state, DWORD *protocol, unsigned char *atr, DWORD *atrLength)
 {
 	PCSC(SCardStatus, (SCARDHANDLE, char *, DWORD *, DWORD *, DWORD *, unsigned char *, DWORD *));
+	*atrLength = MAX_ATR_SIZE;
+	return pSCardStatus(HANDLE(hCard), NULL, readerLength, state, protocol, atr, atrLength);
+}
+
+int32_t SCardStatusA(int32_t hCard, const char *szReaderName, int32_t *pcchReaderLen, int32_t *pdwState, int32_t *pdwProtocol, unsigned char *pbAtr, int32_t *pcbAtrLen)
+{
 	unsigned char atr[MAX_ATR_SIZE];
-	DWORD readerLength = 0, state = 0, protocol = 0, atrLength = sizeof atr;
-	LONG rv = pSCardStatus(HANDLE(hCard), NULL, &readerLength, &state, &protocol, atr, &atrLength);
+	DWORD readerLength = 0, state = 0, protocol = 0, atrLength;
+	LONG rv = status(hCard, &readerLength, &state, &protocol, atr, &atrLength);
 	if (rv != SCARD_S_SUCCESS)
 		return (int32_t)rv;
 	if (atrLength > (DWORD)*pcbAtrLen)
@@ -118,12 +124,11 @@ int32_t SCardStatusA(int32_t hCard, const char *szReaderName, int32_t *pcchReade
 /* frmMain passes 0 for both PCIs: the send PCI is taken from the card's active protocol. */
 uint32_t SCardTransmit(int32_t hCard, uint16_t pioSendRequest, const unsigned char *pbSendBuffer, uint16_t cbSendLength, uint16_t pioRecvRequest, unsigned char *pbRecvBuffer, uint16_t *pcbRecvLength)
 {
-	PCSC(SCardStatus, (SCARDHANDLE, char *, DWORD *, DWORD *, DWORD *, unsigned char *, DWORD *));
 	PCSC(SCardTransmit, (SCARDHANDLE, const SCARD_IO_REQUEST *, const unsigned char *, DWORD, SCARD_IO_REQUEST *, unsigned char *, DWORD *));
 	unsigned char atr[MAX_ATR_SIZE];
-	DWORD readerLength = 0, state = 0, atrLength = sizeof atr, received = *pcbRecvLength;
+	DWORD readerLength = 0, state = 0, atrLength, received = *pcbRecvLength;
 	SCARD_IO_REQUEST pci = { 0, sizeof(SCARD_IO_REQUEST) };
-	LONG rv = pSCardStatus(HANDLE(hCard), NULL, &readerLength, &state, &pci.dwProtocol, atr, &atrLength);
+	LONG rv = status(hCard, &readerLength, &state, &pci.dwProtocol, atr, &atrLength);
 	if (rv != SCARD_S_SUCCESS)
 		return (uint32_t)rv;
 	rv = pSCardTransmit(HANDLE(hCard), &pci, pbSendBuffer, cbSendLength, NULL, pbRecvBuffer, &received);

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using readerdiag;
@@ -27,7 +28,7 @@ public class SmartCardsTests
             Assert.True(Ui.WaitFor(() =>
             {
                 Ui.Call(form, "btnRefreshReaders_Click", null, null);
-                return Ui.Rows(form, "listCurrentCards").Length == 1 && Ui.Rows(form, "listCurrentCards")[0] == "SMART CARD|3B 80 80 01 01 |Virtual PCD 00 00";
+                return Ui.Rows(form, "listCurrentCards").SequenceEqual(new[] { "SMART CARD|3B 80 80 01 01 |Virtual PCD 00 00" });
             }));
         }
     }
