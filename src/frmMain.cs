@@ -550,7 +550,7 @@ namespace readerdiag
                     {
                         this.lblErrorMessage.Text = "Authentication Failed";
                     }
-                    else if ((inputApdu.byBytes[0] == 0x63) && ((inputApdu.byBytes[1] & 0xc0) == 0xc0))
+                    else if ((inputApdu.byBytes[0] == 0x63) && ((inputApdu.byBytes[1] & 0xf0) == 0xc0))
                     {
                         // For 63 Cx the low nibble is the counter. For example 63 C3 shows 3.
                         this.lblErrorMessage.Text = "The counter has reached value" + ((int)(inputApdu.byBytes[1] & 15)).ToString("0");
@@ -996,8 +996,8 @@ namespace readerdiag
 
         /// <summary>
         /// Looks up the ImagePath of a driver service and checks that the file exists. A path
-        /// starting with "system" is taken as relative to the Windows folder. If the service key is
-        /// missing, the lookup throws to the caller.
+        /// starting with "system" is taken as relative to the Windows folder, as is one starting
+        /// with "\SystemRoot\". If the service key is missing, the lookup throws to the caller.
         /// </summary>
         private bool getDriverFile(string serviceName, ref string driverFile)
         {
@@ -1006,8 +1006,13 @@ namespace readerdiag
             string name = "System\\CurrentControlSet\\Services\\" + serviceName;
             key = baseKey.OpenSubKey(name);
             driverFile = (string)key.GetValue("ImagePath");
+            key.Close();
             try
             {
+                if (driverFile.ToLower().StartsWith(@"\systemroot\"))
+                {
+                    driverFile = Environment.GetEnvironmentVariable("windir") + driverFile.Substring(11);
+                }
                 if (driverFile.Substring(0, 6).ToLower() == "system")
                 {
                     driverFile = Environment.GetEnvironmentVariable("windir") + @"\" + driverFile;
@@ -1383,7 +1388,7 @@ namespace readerdiag
                         this.activeReaderNames[this.activeReaders] = strArray[i];
                         this.activeReaders++;
                     }
-                    SCardDisconnect(phCard, pdwActiveProtocol);
+                    SCardDisconnect(phCard, 0);
                     scardErrorState = SCardReleaseContext(phContext);
                 }
                 catch
@@ -1475,7 +1480,7 @@ namespace readerdiag
         }
 
         /// <summary>
-        /// Lists registered cards from the registry and appends their ATRs to registeredCardATRs
+        /// Lists registered cards from the registry and puts their ATRs in registeredCardATRs
         /// for the duplicate check. Names containing any of the three strings below are skipped. It
         /// always returns false.
         /// </summary>
@@ -1491,6 +1496,7 @@ namespace readerdiag
             int registeredCount = 0;
             string cryptoProvider = "";
             string registeredATR = "";
+            this.registeredCardCount = 0;
             for (index = 0; index < key.SubKeyCount; index++)
             {
                 flag = false;
@@ -1508,6 +1514,8 @@ namespace readerdiag
                 }
                 if (!flag)
                 {
+                    cryptoProvider = "";
+                    registeredATR = "";
                     this.getRegisteredCardATR(subKeyNames[index], ref cryptoProvider, ref registeredATR);
                     if (this.registeredCardCount < 0x3e8)
                     {
@@ -1556,6 +1564,7 @@ namespace readerdiag
                 if (deviceKey.SubKeyCount > 0)
                 {
                     name = name + @"\" + instanceNames[0];
+                    deviceKey.Close();
                     deviceKey = baseKey.OpenSubKey(name);
                     if (deviceKey.GetValue("Class") != null)
                     {
@@ -1613,7 +1622,9 @@ namespace readerdiag
                         }
                     }
                 }
+                deviceKey.Close();
             }
+            key.Close();
             return false;
         }
 

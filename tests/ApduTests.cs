@@ -62,6 +62,22 @@ public class ApduTests
     }
 
     [Fact]
+    public void TheReadersTabsScanLeavesTheCardAndItsSelectedFileAlone()
+    {
+        using (frmMain form = Ui.Start())
+        {
+            Ui.Tab(form, 2);
+            Template(form, 0);
+            Assert.Equal("OK 90 00", Send(form));
+            Ui.Tab(form, 0);
+            Ui.Tab(form, 2);
+            Template(form, 1);
+            Assert.Equal("OK 90 00", Send(form));
+            form.Close();
+        }
+    }
+
+    [Fact]
     public void CommandIsBuiltFromShortSpacedOddAndEmptyBoxes()
     {
         using (frmMain form = Ui.Start())

@@ -59,9 +59,15 @@ public class DiagnosticsTests
                 string[] rows = Ui.Rows(form, "listServices");
                 Assert.Contains("MCSCM.DLL||SCM Microsystems Memory Card Services DLL|NOT REGISTERED/FILE NOT FOUND", rows);
                 string windir = System.Environment.GetEnvironmentVariable("windir");
-                Assert.Contains(@"testmissing|?.?|SCM Microsystems Test Reader|MISSING: " + windir + @"\system32\drivers\testmissing.sys", rows);
+                string missingRow = @"testmissing|?.?|SCM Microsystems Test Reader|MISSING: " + windir + @"\system32\drivers\testmissing.sys";
+                Assert.Contains(missingRow, rows);
                 ListViewItem missing = Ui.Get<ListView>(form, "listServices").Items.Cast<ListViewItem>().First(item => item.Text == "testmissing");
                 Assert.Equal(Color.LightPink, missing.BackColor);
+
+                // The \SystemRoot\ form of an image path names the same file in the Windows folder.
+                Registry.LocalMachine.CreateSubKey(service).SetValue("ImagePath", @"\SystemRoot\system32\drivers\testmissing.sys");
+                Filter(form, 1, true);
+                Assert.Contains(missingRow, Ui.Rows(form, "listServices"));
             }
         }
         finally
