@@ -400,7 +400,7 @@ namespace readerdiag
         /// stays open between sends. It is dropped on any transmit error, on a reader change, or on
         /// leaving the APDU tab.
         /// </summary>
-        private void button1_Click(object sender, EventArgs e)
+        private void btnApduSend_Click(object sender, EventArgs e)
         {            
             // Scope 0 is the PC/SC user scope. Protocols 1 and 2 are T=0 and T=1, so the mask 3
             // lets the reader pick either. Share mode 1 asks for exclusive access.
@@ -715,7 +715,7 @@ namespace readerdiag
         /// listSmartCards runs first so that registeredCardATRs holds the current registry ATRs for
         /// the duplicate check.
         /// </summary>
-        private void button1_Click_1(object sender, EventArgs e)
+        private void button1_Click(object sender, EventArgs e)
         {
             bool duplicateAtr;
             this.listCards.Items.Clear();
@@ -1446,7 +1446,7 @@ namespace readerdiag
         /// Fills the Readers tab: every registered reader from the registry, then every connected
         /// reader with its card state. It also refreshes the reader-found flags.
         /// </summary>
-        private bool listReaders1()
+        private bool listAllReaders()
         {
             RegistryKey key;
             RegistryKey baseKey = Registry.LocalMachine;
@@ -1761,7 +1761,7 @@ namespace readerdiag
             this.listActiveReaders.Refresh();
             this.findActiveReaders();
             this.Refresh();
-            this.listReaders1();
+            this.listAllReaders();
             this.Refresh();
             if (this.listCurrentCards.SelectedItems.Count > 0)
             {
@@ -1914,7 +1914,7 @@ namespace readerdiag
             this.listSmartReaders.Items.Clear();
             this.listActiveReaders.Items.Clear();
             this.listreadersample();
-            this.listReaders1();
+            this.listAllReaders();
             if (this.listCurrentCards.SelectedItems.Count > 0)
             {
                 this.btnRegisterCard.Enabled = true;
@@ -1981,7 +1981,7 @@ namespace readerdiag
                 this.listSmartReaders.Items.Clear();
                 this.listActiveReaders.Items.Clear();
                 this.listreadersample();
-                this.listReaders1();
+                this.listAllReaders();
                 if (this.listCurrentCards.SelectedItems.Count > 0)
                 {
                     this.btnRegisterCard.Enabled = true;
@@ -2302,7 +2302,7 @@ namespace readerdiag
             this.listActiveReaders.Size = new System.Drawing.Size(964, 200);
             this.listActiveReaders.TabIndex = 3;
             this.listActiveReaders.UseCompatibleStateImageBehavior = false;
-            this.listActiveReaders.SelectedIndexChanged += new System.EventHandler(this.listActiveReaders_SelectedIndexChanged_1);
+            this.listActiveReaders.SelectedIndexChanged += new System.EventHandler(this.listActiveReaders_SelectedIndexChanged);
             // 
             // columnHeader17
             // 
@@ -2389,7 +2389,7 @@ namespace readerdiag
             this.button1.TabIndex = 8;
             this.button1.Text = "Save";
             this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new System.EventHandler(this.button1_Click_1);
+            this.button1.Click += new System.EventHandler(this.button1_Click);
             // 
             // label22
             // 
@@ -2912,7 +2912,7 @@ namespace readerdiag
             this.btnApduSend.TabIndex = 9;
             this.btnApduSend.Text = "Send";
             this.btnApduSend.UseVisualStyleBackColor = true;
-            this.btnApduSend.Click += new System.EventHandler(this.button1_Click);
+            this.btnApduSend.Click += new System.EventHandler(this.btnApduSend_Click);
             // 
             // txtApduBig
             // 
@@ -3402,7 +3402,7 @@ namespace readerdiag
 
         }
 
-        private void listActiveReaders_SelectedIndexChanged_1(object sender, EventArgs e)
+        private void listActiveReaders_SelectedIndexChanged(object sender, EventArgs e)
         {
             if(this.listActiveReaders.SelectedItems.Count>0)
             {
