@@ -285,19 +285,19 @@ namespace readerdiag
         private bool compareATR(BytArray checkATR, byte[] templateATR)
         {
             int index = 0;
-            bool flag = false;
+            bool mismatch = false;
             if (checkATR.byBytes.Length >= templateATR.Length)
             {
-                flag = false;
+                mismatch = false;
                 for (index = 0; index < templateATR.Length; index++)
                 {
                     if (templateATR[index] != checkATR.byBytes[index])
                     {
-                        flag = true;
+                        mismatch = true;
                         return false;
                     }
                 }
-                if (!flag)
+                if (!mismatch)
                 {
                     return true;
                 }
@@ -721,12 +721,12 @@ namespace readerdiag
             this.listCards.Items.Clear();
             this.listSmartCards();
             duplicateAtr = false;
-            int registeredCardCount;
-            for (registeredCardCount = 0; registeredCardCount < this.registeredCardCount; registeredCardCount++)
+            int index;
+            for (index = 0; index < this.registeredCardCount; index++)
             {
                 // ATRs are compared with spaces removed and in lower case, so "3B 8F" and "3b8f"
                 // count as the same card.
-                string cardAtr = this.registeredCardATRs[registeredCardCount].Trim().Replace(" ", "").ToLower();
+                string cardAtr = this.registeredCardATRs[index].Trim().Replace(" ", "").ToLower();
                 string targetAtr = this.txtRegisterATR.Text.Trim().Replace(" ", "").ToLower();
                 if (cardAtr == targetAtr)
                     duplicateAtr = true;
@@ -989,9 +989,9 @@ namespace readerdiag
             // After the call, capacity holds the length of the multi-string in characters,
             // terminators included.
             string str = Marshal.PtrToStringAuto(readerList, (int)capacity);
-            string[] strArray = str.Split(separator);
+            string[] readerNames = str.Split(separator);
             SCardReleaseContext(phContext);
-            return strArray;
+            return readerNames;
         }
 
         /// <summary>
@@ -1040,7 +1040,7 @@ namespace readerdiag
             {
                 return "NO CARD";
             }
-            byte[] templateATR = new byte[] { 0, 0x68, 0x54, 8, 0 };
+            byte[] templateC0 = new byte[] { 0, 0x68, 0x54, 8, 0 };
             byte[] templateF5 = new byte[] { 0, 0x59, 0x43, 0x4c, 90, 0x1c, 0 };
             byte[] templateF6 = new byte[] { 0, 0x68, 0x54, 0x15, 0 };
             byte[] templateF8 = new byte[] { 0, 0x68, 0x54, 0x16, 0 };
@@ -1052,7 +1052,7 @@ namespace readerdiag
             0, 0x59, 0x43, 0x4c, 90, 0x1b, 0 };
             byte[] templateJ9 = new byte[] { 0, 0x59, 0x43, 0x4c, 90, 0x18, 0 };
             byte[] templateMemory = new byte[] { 0x3b, 4, 0x49, 50, 0x43, 0x2e, 0 };
-            if (this.findInATR(checkATR, templateATR))
+            if (this.findInATR(checkATR, templateC0))
             {
                 return "C0 CARD";
             }
@@ -1132,12 +1132,12 @@ namespace readerdiag
             key = baseKey.OpenSubKey(name);
             string[] valueNames = key.GetValueNames();
             int index = 0;
-            string fileName = null;
+            string version = null;
             string path = null;
-            // errFound and scmDllState use 0 for not seen in SharedDlls, 1 for seen with a
+            // synDllState and scmDllState use 0 for not seen in SharedDlls, 1 for seen with a
             // readable version, and -1 for seen but with no version readable. The summary rows
             // after the loop depend on these values.
-            int errFound = 0;
+            int synDllState = 0;
             int scmDllState = 0;
             string spenPath = "";
             string synPath = "";
@@ -1158,10 +1158,10 @@ namespace readerdiag
                         FileVersionInfo.GetVersionInfo(path).FileMajorPart.ToString();
                         FileVersionInfo.GetVersionInfo(path).FileMinorPart.ToString();
                         path = FileVersionInfo.GetVersionInfo(path).FileVersion.ToString();
-                        fileName = this.cleanVersionNumber(path);
+                        version = this.cleanVersionNumber(path);
                         if (this.showOmnikey)
                         {
-                            this.addEntryListServices("SCARDSPEN.DLL", fileName, "OmniKey Secure Pin Entry DLL", "INSTALLED", false);
+                            this.addEntryListServices("SCARDSPEN.DLL", version, "OmniKey Secure Pin Entry DLL", "INSTALLED", false);
                         }
                         continue;
                     }
@@ -1179,18 +1179,18 @@ namespace readerdiag
                         FileVersionInfo.GetVersionInfo(path).FileMajorPart.ToString();
                         FileVersionInfo.GetVersionInfo(path).FileMinorPart.ToString();
                         path = FileVersionInfo.GetVersionInfo(path).FileVersion.ToString();
-                        fileName = this.cleanVersionNumber(path);
+                        version = this.cleanVersionNumber(path);
                         if (this.showOmnikey)
                         {
-                            this.addEntryListServices("SCARDSYN.DLL", fileName, "OmniKey Memory Card Services DLL", "INSTALLED", false);
+                            this.addEntryListServices("SCARDSYN.DLL", version, "OmniKey Memory Card Services DLL", "INSTALLED", false);
                         }
-                        errFound = 1;
+                        synDllState = 1;
                         continue;
 
                     }
                     catch
                     {
-                        errFound = -1;
+                        synDllState = -1;
                         continue;
                     }
                 }
@@ -1203,10 +1203,10 @@ namespace readerdiag
                         FileVersionInfo.GetVersionInfo(path).FileMajorPart.ToString();
                         FileVersionInfo.GetVersionInfo(path).FileMinorPart.ToString();
                         path = FileVersionInfo.GetVersionInfo(path).FileVersion.ToString();
-                        fileName = this.cleanVersionNumber(path);
+                        version = this.cleanVersionNumber(path);
                         if (this.showScm)
                         {
-                            this.addEntryListServices("MCSCM.DLL", fileName, "SCM Microsystems Memory Card Services DLL", "INSTALLED", false);
+                            this.addEntryListServices("MCSCM.DLL", version, "SCM Microsystems Memory Card Services DLL", "INSTALLED", false);
                         }
                         scmDllState = 1;
                     }
@@ -1218,12 +1218,12 @@ namespace readerdiag
             }
             // When a DLL was never seen in SharedDlls, the system32 copy decides between "exists
             // but not registered" and "not found".
-            string environmentVariable = Environment.ExpandEnvironmentVariables(@"%windir%\system32");
+            string fileForSmartCardExecutables = Environment.ExpandEnvironmentVariables(@"%windir%\system32");
             if (this.showOmnikey)
             {
-                if (errFound == 0)
+                if (synDllState == 0)
                 {
-                    if (File.Exists(environmentVariable + @"\SCARDSYN.DLL"))
+                    if (File.Exists(fileForSmartCardExecutables + @"\SCARDSYN.DLL"))
                     {
                         this.addEntryListServices("SCARDSYN.DLL", "", "OmniKey Memory Card Services DLL", "FILE EXISTS BUT IS NOT REGISTERED", true);
                     }
@@ -1232,7 +1232,7 @@ namespace readerdiag
                         this.addEntryListServices("SCARDSYN.DLL", "", "OmniKey Memory Card DLL", "NOT REGISTERED/FILE NOT FOUND", true);
                     }
                 }
-                else if (errFound == -1)
+                else if (synDllState == -1)
                 {
                     this.addEntryListServices("SCARDSYN.DLL", "", "OmniKey Memory Card Services DLL", "REGISTERED IN WINDOWS BUT FILE NOT FOUND", true);
                 }
@@ -1241,7 +1241,7 @@ namespace readerdiag
             {
                 if (scmDllState == 0)
                 {
-                    if (File.Exists(environmentVariable + @"\MCSCM.DLL"))
+                    if (File.Exists(fileForSmartCardExecutables + @"\MCSCM.DLL"))
                     {
                         this.addEntryListServices("MCSCM.DLL", "", "SCM Microsystems Memory Card Services DLL", "FILE EXISTS BUT IS NOT REGISTERED", true);
                     }
@@ -1318,7 +1318,7 @@ namespace readerdiag
                 return;
             }
             string str = Marshal.PtrToStringAuto(readerList, (int)capacity);
-            string[] strArray = str.Split(separator);
+            string[] readerNames = str.Split(separator);
             scardErrorState = SCardReleaseContext(phContext);
             uint protocolT0 = 1;
             uint protocolT1 = 2;
@@ -1332,12 +1332,12 @@ namespace readerdiag
             int readerCount = 0;
             try
             {
-                // Only names that are not blank are counted. The loop below uses strArray
+                // Only names that are not blank are counted. The loop below uses readerNames
                 // positions 0 to readerCount-1, so this relies on the empty entries coming after
                 // the real names.
-                for (int i = 0; i <= strArray.GetUpperBound(0); i++)
+                for (int i = 0; i <= readerNames.GetUpperBound(0); i++)
                 {
-                    if (strArray[i].Trim() != "")
+                    if (readerNames[i].Trim() != "")
                     {
                         readerCount++;
                     }
@@ -1360,7 +1360,7 @@ namespace readerdiag
                 try
                 {
                     scardErrorState = SCardEstablishContext(dwScope, 0, 0, ref phContext);
-                    SCardConnect(phContext, strArray[i], shareMode, dwPrefProtocols, ref phCard, ref pdwActiveProtocol);
+                    SCardConnect(phContext, readerNames[i], shareMode, dwPrefProtocols, ref phCard, ref pdwActiveProtocol);
                     // The establish result is what is checked here; a failed connect still lets
                     // SCardStatus run, and its failure marks the reader as having no card.
                     if (scardErrorState == 0)
@@ -1372,7 +1372,7 @@ namespace readerdiag
                         // ATRLength is both input (buffer size) and output (actual ATR length), so
                         // it is reset before each reader.
                         ATRLength = 200;
-                        statusResult = SCardStatus(phCard, strArray[i], ref readerLen, ref state, ref protocol, ref ATR, ref ATRLength);
+                        statusResult = SCardStatus(phCard, readerNames[i], ref readerLen, ref state, ref protocol, ref ATR, ref ATRLength);
                         if (statusResult == 0)
                         {                                    
                             this.cardATR[this.activeCards] = ATR;
@@ -1385,7 +1385,7 @@ namespace readerdiag
                         {
                             this.activeReaderCardPresent[this.activeReaders] = false;
                         }
-                        this.activeReaderNames[this.activeReaders] = strArray[i];
+                        this.activeReaderNames[this.activeReaders] = readerNames[i];
                         this.activeReaders++;
                     }
                     SCardDisconnect(phCard, 0);
@@ -1492,27 +1492,27 @@ namespace readerdiag
             key = baseKey.OpenSubKey(name);
             string[] subKeyNames = key.GetSubKeyNames();
             int index = 0;
-            bool flag = false;
+            bool skipCard = false;
             int registeredCount = 0;
             string cryptoProvider = "";
             string registeredATR = "";
             this.registeredCardCount = 0;
             for (index = 0; index < key.SubKeyCount; index++)
             {
-                flag = false;
+                skipCard = false;
                 if (subKeyNames[index].ToLower().Contains("gemsafe"))
                 {
-                    flag = true;
+                    skipCard = true;
                 }
                 if (subKeyNames[index].ToLower().Contains("schlumberger"))
                 {
-                    flag = true;
+                    skipCard = true;
                 }
                 if (subKeyNames[index].ToLower().Contains("siemens"))
                 {
-                    flag = true;
+                    skipCard = true;
                 }
-                if (!flag)
+                if (!skipCard)
                 {
                     cryptoProvider = "";
                     registeredATR = "";
@@ -1551,7 +1551,7 @@ namespace readerdiag
             string deviceClass = null;
             string driverFile = null;
             string serviceName = null;
-            string fileName = "";
+            string version = "";
             bool driverFound = false;
             bool errState = false;
             for (index = 0; index < key.SubKeyCount; index++)
@@ -1582,21 +1582,21 @@ namespace readerdiag
                                     {
                                         FileVersionInfo.GetVersionInfo(driverFile).FileMajorPart.ToString();
                                         FileVersionInfo.GetVersionInfo(driverFile).FileMinorPart.ToString();
-                                        fileName = this.cleanVersionNumber(FileVersionInfo.GetVersionInfo(driverFile).FileVersion.ToString());
+                                        version = this.cleanVersionNumber(FileVersionInfo.GetVersionInfo(driverFile).FileVersion.ToString());
                                     }
                                     catch
                                     {
-                                        fileName = "?.?";
+                                        version = "?.?";
                                         errState = true;
                                     }
-                                    // The path is shown with a FOUND: or MISSING: prefix; fileName
+                                    // The path is shown with a FOUND: or MISSING: prefix; version
                                     // "?.?" and a pink row mark a missing file or an unreadable
                                     // version.
                                     driverFile = "FOUND: " + driverFile;
                                 }
                                 else
                                 {
-                                    fileName = "?.?";
+                                    version = "?.?";
                                     errState = true;
                                     driverFile = "MISSING: " + driverFile;
                                 }
@@ -1605,15 +1605,15 @@ namespace readerdiag
                                 name = deviceKey.GetValue("Mfg").ToString();
                                 if ((this.showScm) && name.ToLower().Contains("scm"))
                                 {
-                                    this.addEntryListDrivers(serviceName, (string)deviceKey.GetValue("DeviceDesc"), (string)deviceKey.GetValue("Mfg"), driverFile, fileName, errState);
+                                    this.addEntryListDrivers(serviceName, (string)deviceKey.GetValue("DeviceDesc"), (string)deviceKey.GetValue("Mfg"), driverFile, version, errState);
                                 }
                                 else if ((this.showOmnikey) && name.ToLower().Contains("omnikey"))
                                 {
-                                    this.addEntryListDrivers(serviceName, (string)deviceKey.GetValue("DeviceDesc"), (string)deviceKey.GetValue("Mfg"), driverFile, fileName, errState);
+                                    this.addEntryListDrivers(serviceName, (string)deviceKey.GetValue("DeviceDesc"), (string)deviceKey.GetValue("Mfg"), driverFile, version, errState);
                                 }
                                 else if ((this.showOther) && !name.ToLower().Contains("omnikey") && !name.ToLower().Contains("scm"))
                                 {
-                                    this.addEntryListDrivers(serviceName, (string)deviceKey.GetValue("DeviceDesc"), (string)deviceKey.GetValue("Mfg"), driverFile, fileName, errState);
+                                    this.addEntryListDrivers(serviceName, (string)deviceKey.GetValue("DeviceDesc"), (string)deviceKey.GetValue("Mfg"), driverFile, version, errState);
                                 }
                             }
                             catch
@@ -1937,22 +1937,22 @@ namespace readerdiag
         {
             int index = 0;
             int offset = 0;
-            bool flag = false;
+            bool mismatch = false;
             if (checkATR.byBytes == null)
             {
                 return false;
             }
             for (index = 0; index < (checkATR.byBytes.Length - templateATR.Length); index++)
             {
-                flag = false;
+                mismatch = false;
                 for (offset = 0; offset < templateATR.Length; offset++)
                 {
                     if (checkATR.byBytes[index + offset] != templateATR[offset])
                     {
-                        flag = true;
+                        mismatch = true;
                     }
                 }
-                if (!flag)
+                if (!mismatch)
                 {
                     return true;
                 }
