@@ -12,7 +12,7 @@ namespace readerdiag
 
     public class frmMain : Form
     {
-        private uint lastStatusErr = 0x3e8;
+        private uint lastStatusErr = 1000;
         private IContainer components;
 
         [DllImport("WinScard.dll", EntryPoint = "SCardConnect")]
@@ -68,8 +68,7 @@ namespace readerdiag
  
             // The timeout passed to SCardGetStatusChange is always zero, whatever nTimeout holds,
             // so this call polls and never blocks the UI thread.
-            int nTimeout_Renamed = 0;
-            uint SCardResult = SCardGetStatusChange(context, nTimeout_Renamed, rgReaderState, cReaders);
+            uint SCardResult = SCardGetStatusChange(context, 0, rgReaderState, cReaders);
             // Card presence is first taken from the ATR length the call wrote back. A nonzero
             // cbAtr counts as a card even before the result code is looked at.
             if (rgReaderState[0].cbAtr == 0)
@@ -120,10 +119,8 @@ namespace readerdiag
 
             // Zero timeout here too. nTimeout is ignored, which keeps the once-a-second timer tick
             // from stalling.
-            int nTimeout_Renamed = 0;
-
             uint SCardResult = 0xff;
-            SCardResult = SCardGetStatusChange(context, nTimeout_Renamed, rgReaderState, cReaders);
+            SCardResult = SCardGetStatusChange(context, 0, rgReaderState, cReaders);
 
             cardsFound = 0;
 
@@ -429,7 +426,7 @@ namespace readerdiag
                 {
                     if (establishResult == 0)
                     {
-                        SCardReleaseContext((int)this.globalContext);
+                        SCardReleaseContext(this.globalContext);
                     }
                     this.globalConnected = false;
                 }
@@ -503,7 +500,7 @@ namespace readerdiag
                 // On input this is the receive capacity, 255 bytes. On return it holds the number
                 // of bytes the card actually sent back.
                 pcbRecvLength = 0xff;
-                scardResult = SCardTransmit(this.globalCard, (ushort)0, ref inputApduRecall, byInCount, (ushort)0, ref inputApdu, ref pcbRecvLength);
+                scardResult = SCardTransmit(this.globalCard, 0, ref inputApduRecall, byInCount, 0, ref inputApdu, ref pcbRecvLength);
             }
             catch
             {
@@ -553,13 +550,13 @@ namespace readerdiag
                     else if ((inputApdu.byBytes[0] == 0x63) && ((inputApdu.byBytes[1] & 0xf0) == 0xc0))
                     {
                         // For 63 Cx the low nibble is the counter. For example 63 C3 shows 3.
-                        this.lblErrorMessage.Text = "The counter has reached value" + ((int)(inputApdu.byBytes[1] & 15)).ToString("0");
+                        this.lblErrorMessage.Text = "The counter has reached value" + (inputApdu.byBytes[1] & 0x0f).ToString("0");
                     }
                     else if (inputApdu.byBytes[0] == 0x63)
                     {
                         this.lblErrorMessage.Text = "State of non-volatile memory has changed";
                     }
-                    if (inputApdu.byBytes[0] == 100)
+                    if (inputApdu.byBytes[0] == 0x64)
                     {
                         this.lblErrorMessage.Text = "Execution Error; state of non volatile memory not changed";
                     }
@@ -575,7 +572,7 @@ namespace readerdiag
                     {
                         this.lblErrorMessage.Text = "Logical channels not supported";
                     }
-                    if ((inputApdu.byBytes[0] == 0x68) && (inputApdu.byBytes[1] == 130))
+                    if ((inputApdu.byBytes[0] == 0x68) && (inputApdu.byBytes[1] == 0x82))
                     {
                         this.lblErrorMessage.Text = "Secure messaging not supported";
                     }
@@ -587,7 +584,7 @@ namespace readerdiag
                     {
                         this.lblErrorMessage.Text = "Command incompatible with file structure";
                     }
-                    if ((inputApdu.byBytes[0] == 0x69) && (inputApdu.byBytes[1] == 130))
+                    if ((inputApdu.byBytes[0] == 0x69) && (inputApdu.byBytes[1] == 0x82))
                     {
                         this.lblErrorMessage.Text = "Security state not satisfied";
                     }
@@ -627,7 +624,7 @@ namespace readerdiag
                     {
                         this.lblErrorMessage.Text = "Function not supported";
                     }
-                    if ((inputApdu.byBytes[0] == 0x6a) && (inputApdu.byBytes[1] == 130))
+                    if ((inputApdu.byBytes[0] == 0x6a) && (inputApdu.byBytes[1] == 0x82))
                     {
                         this.lblErrorMessage.Text = "File not found";
                     }
@@ -669,7 +666,7 @@ namespace readerdiag
                     {
                         this.lblErrorMessage.Text = "Command (instruction) not supported";
                     }
-                    if ((inputApdu.byBytes[0] == 110) && (inputApdu.byBytes[1] == 0))
+                    if ((inputApdu.byBytes[0] == 0x6e) && (inputApdu.byBytes[1] == 0))
                     {
                         this.lblErrorMessage.Text = "Class not supported";
                     }
@@ -761,8 +758,7 @@ namespace readerdiag
         private int[] activeReaderATRLength = new int[30];
         private bool[] activeReaderCardPresent = new bool[30];
         /// <summary>
-        /// Holds up to 1000 ATR strings. listSmartCards stops adding at 0x3e8, which matches this
-        /// size.
+        /// Holds up to 1000 ATR strings. listSmartCards stops adding once all of them are used.
         /// </summary>
         private string[] registeredCardATRs = new string[1000];
         /// <summary>
@@ -1041,17 +1037,17 @@ namespace readerdiag
                 return "NO CARD";
             }
             byte[] templateC0 = new byte[] { 0, 0x68, 0x54, 8, 0 };
-            byte[] templateF5 = new byte[] { 0, 0x59, 0x43, 0x4c, 90, 0x1c, 0 };
+            byte[] templateF5 = new byte[] { 0, 0x59, 0x43, 0x4c, 0x5a, 0x1c, 0 };
             byte[] templateF6 = new byte[] { 0, 0x68, 0x54, 0x15, 0 };
             byte[] templateF8 = new byte[] { 0, 0x68, 0x54, 0x16, 0 };
             byte[] templateJ3 = new byte[] { 
             0x3b, 0xdf, 0x95, 0xff, 0x80, 0x91, 0xfe, 0x1f, 0xc3, 0x80, 0x25, 0xa0, 0, 0, 0, 0x68, 
-            0x53, 0x19, 0, 1, 0x73, 200, 0x21, 0x13, 0x29
+            0x53, 0x19, 0, 1, 0x73, 0xc8, 0x21, 0x13, 0x29
              };
             byte[] templateJ4 = new byte[] { 
-            0, 0x59, 0x43, 0x4c, 90, 0x1b, 0 };
-            byte[] templateJ9 = new byte[] { 0, 0x59, 0x43, 0x4c, 90, 0x18, 0 };
-            byte[] templateMemory = new byte[] { 0x3b, 4, 0x49, 50, 0x43, 0x2e, 0 };
+            0, 0x59, 0x43, 0x4c, 0x5a, 0x1b, 0 };
+            byte[] templateJ9 = new byte[] { 0, 0x59, 0x43, 0x4c, 0x5a, 0x18, 0 };
+            byte[] templateMemory = new byte[] { 0x3b, 4, 0x49, 0x32, 0x43, 0x2e, 0 };
             if (this.findInATR(checkATR, templateC0))
             {
                 return "C0 CARD";
@@ -1517,7 +1513,7 @@ namespace readerdiag
                     cryptoProvider = "";
                     registeredATR = "";
                     this.getRegisteredCardATR(subKeyNames[index], ref cryptoProvider, ref registeredATR);
-                    if (this.registeredCardCount < 0x3e8)
+                    if (this.registeredCardCount < this.registeredCardATRs.Length)
                     {
                         this.registeredCardATRs[this.registeredCardCount] = registeredATR;
                         this.registeredCardCount++;
