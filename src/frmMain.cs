@@ -1151,8 +1151,6 @@ namespace readerdiag
                     path = spenPath;
                     try
                     {
-                        FileVersionInfo.GetVersionInfo(path).FileMajorPart.ToString();
-                        FileVersionInfo.GetVersionInfo(path).FileMinorPart.ToString();
                         path = FileVersionInfo.GetVersionInfo(path).FileVersion.ToString();
                         version = this.cleanVersionNumber(path);
                         if (this.showOmnikey)
@@ -1172,8 +1170,6 @@ namespace readerdiag
                     {                        
                         synPath = valueNames[index];
                         path = synPath;
-                        FileVersionInfo.GetVersionInfo(path).FileMajorPart.ToString();
-                        FileVersionInfo.GetVersionInfo(path).FileMinorPart.ToString();
                         path = FileVersionInfo.GetVersionInfo(path).FileVersion.ToString();
                         version = this.cleanVersionNumber(path);
                         if (this.showOmnikey)
@@ -1196,8 +1192,6 @@ namespace readerdiag
                     {                                       
                         scmPath = valueNames[index];
                         path = scmPath;
-                        FileVersionInfo.GetVersionInfo(path).FileMajorPart.ToString();
-                        FileVersionInfo.GetVersionInfo(path).FileMinorPart.ToString();
                         path = FileVersionInfo.GetVersionInfo(path).FileVersion.ToString();
                         version = this.cleanVersionNumber(path);
                         if (this.showScm)
@@ -1576,8 +1570,6 @@ namespace readerdiag
                                 {
                                     try
                                     {
-                                        FileVersionInfo.GetVersionInfo(driverFile).FileMajorPart.ToString();
-                                        FileVersionInfo.GetVersionInfo(driverFile).FileMinorPart.ToString();
                                         version = this.cleanVersionNumber(FileVersionInfo.GetVersionInfo(driverFile).FileVersion.ToString());
                                     }
                                     catch
@@ -1639,8 +1631,6 @@ namespace readerdiag
             try
             {
                 string path = fileForSmartCardExecutables + @"\SCARDSVR.EXE";
-                FileVersionInfo.GetVersionInfo(path).FileMajorPart.ToString();
-                FileVersionInfo.GetVersionInfo(path).FileMinorPart.ToString();
                 string cleanVersion = this.cleanVersionNumber(FileVersionInfo.GetVersionInfo(path).FileVersion.ToString());
                 item.SubItems.Add(cleanVersion);
             }
@@ -1667,8 +1657,6 @@ namespace readerdiag
             try
             {
                 string path = fileForSmartCardExecutables + @"\WINSCARD.DLL";
-                FileVersionInfo.GetVersionInfo(path).FileMajorPart.ToString();
-                FileVersionInfo.GetVersionInfo(path).FileMinorPart.ToString();
                 string cleanVersion = this.cleanVersionNumber(FileVersionInfo.GetVersionInfo(path).FileVersion.ToString());
                 item.SubItems.Add(cleanVersion);
             }
