@@ -450,12 +450,12 @@ namespace readerdiag
                 hexApdu[index + 5] = buffer[index];
                 index++;
             }
-            BytArray inputApdu = new BytArray();
-            BytArray inputApduRecall = new BytArray();
+            BytArray responseApdu = new BytArray();
+            BytArray commandApdu = new BytArray();
             // Both buffers must be allocated to the 257-byte marshalled size before indexing.
-            // inputApduRecall is what gets sent and inputApdu receives the reply.
-            inputApdu.Initialize();
-            inputApduRecall.Initialize();
+            // commandApdu is what gets sent and responseApdu receives the reply.
+            responseApdu.Initialize();
+            commandApdu.Initialize();
             ushort byInCount = (ushort)hexApdu.Length;
             // The send length is capped at 255 so it fits the buffer and the ushort count. Bytes
             // past 255 are not sent.
@@ -465,7 +465,7 @@ namespace readerdiag
             }
             for (index = 0; index < byInCount; index++)
             {
-                inputApduRecall.byBytes[index] = hexApdu[index];
+                commandApdu.byBytes[index] = hexApdu[index];
             }
             ushort pcbRecvLength = 2;
             uint scardResult = 0;
@@ -500,15 +500,15 @@ namespace readerdiag
                 // On input this is the receive capacity, 255 bytes. On return it holds the number
                 // of bytes the card actually sent back.
                 pcbRecvLength = 0xff;
-                scardResult = SCardTransmit(this.globalCard, 0, ref inputApduRecall, byInCount, 0, ref inputApdu, ref pcbRecvLength);
+                scardResult = SCardTransmit(this.globalCard, 0, ref commandApdu, byInCount, 0, ref responseApdu, ref pcbRecvLength);
             }
             catch
             {
                 // An exception is turned into a nonzero result with fake reply bytes 00 06, so the
                 // error display below runs. The connection is closed so the next send reconnects.
                 scardResult = 6;
-                inputApdu.byBytes[0] = 0;
-                inputApdu.byBytes[1] = 6;
+                responseApdu.byBytes[0] = 0;
+                responseApdu.byBytes[1] = 6;
                 SCardDisconnect(this.globalCard, 0);
                 SCardReleaseContext(this.globalContext);
                 this.globalConnected = false;
@@ -528,145 +528,145 @@ namespace readerdiag
             {
                 for (index = 0; index < pcbRecvLength; index++)
                 {
-                    this.txtResultBuffer.Text = this.txtResultBuffer.Text + inputApdu.byBytes[index].ToString("X2") + " ";
+                    this.txtResultBuffer.Text = this.txtResultBuffer.Text + responseApdu.byBytes[index].ToString("X2") + " ";
                 }
                 // Status words are only decoded when the reply is exactly two bytes, that is SW1
                 // SW2 with no data. The checks run in sequence, so a later match replaces an
                 // earlier message.
                 if (pcbRecvLength == 2)
                 {
-                    if ((inputApdu.byBytes[0] == 0x62) && (inputApdu.byBytes[1] == 0x81))
+                    if ((responseApdu.byBytes[0] == 0x62) && (responseApdu.byBytes[1] == 0x81))
                     {
                         this.lblErrorMessage.Text = "Memory may be corrupted";
                     }
-                    if ((inputApdu.byBytes[0] == 0x62) && (inputApdu.byBytes[1] == 0x83))
+                    if ((responseApdu.byBytes[0] == 0x62) && (responseApdu.byBytes[1] == 0x83))
                     {
                         this.lblErrorMessage.Text = "Selected file invalidated";
                     }
-                    if ((inputApdu.byBytes[0] == 0x63) && (inputApdu.byBytes[1] == 0))
+                    if ((responseApdu.byBytes[0] == 0x63) && (responseApdu.byBytes[1] == 0))
                     {
                         this.lblErrorMessage.Text = "Authentication Failed";
                     }
-                    else if ((inputApdu.byBytes[0] == 0x63) && ((inputApdu.byBytes[1] & 0xf0) == 0xc0))
+                    else if ((responseApdu.byBytes[0] == 0x63) && ((responseApdu.byBytes[1] & 0xf0) == 0xc0))
                     {
                         // For 63 Cx the low nibble is the counter. For example 63 C3 shows 3.
-                        this.lblErrorMessage.Text = "The counter has reached value" + (inputApdu.byBytes[1] & 0x0f).ToString("0");
+                        this.lblErrorMessage.Text = "The counter has reached value" + (responseApdu.byBytes[1] & 0x0f).ToString("0");
                     }
-                    else if (inputApdu.byBytes[0] == 0x63)
+                    else if (responseApdu.byBytes[0] == 0x63)
                     {
                         this.lblErrorMessage.Text = "State of non-volatile memory has changed";
                     }
-                    if (inputApdu.byBytes[0] == 0x64)
+                    if (responseApdu.byBytes[0] == 0x64)
                     {
                         this.lblErrorMessage.Text = "Execution Error; state of non volatile memory not changed";
                     }
-                    if ((inputApdu.byBytes[0] == 0x67) && (inputApdu.byBytes[1] == 0))
+                    if ((responseApdu.byBytes[0] == 0x67) && (responseApdu.byBytes[1] == 0))
                     {
                         this.lblErrorMessage.Text = "Length incorrect";
                     }
-                    if ((inputApdu.byBytes[0] == 0x68) && (inputApdu.byBytes[1] == 0))
+                    if ((responseApdu.byBytes[0] == 0x68) && (responseApdu.byBytes[1] == 0))
                     {
                         this.lblErrorMessage.Text = "Functions in the class byte not supported";
                     }
-                    if ((inputApdu.byBytes[0] == 0x68) && (inputApdu.byBytes[1] == 0x81))
+                    if ((responseApdu.byBytes[0] == 0x68) && (responseApdu.byBytes[1] == 0x81))
                     {
                         this.lblErrorMessage.Text = "Logical channels not supported";
                     }
-                    if ((inputApdu.byBytes[0] == 0x68) && (inputApdu.byBytes[1] == 0x82))
+                    if ((responseApdu.byBytes[0] == 0x68) && (responseApdu.byBytes[1] == 0x82))
                     {
                         this.lblErrorMessage.Text = "Secure messaging not supported";
                     }
-                    if ((inputApdu.byBytes[0] == 0x69) && (inputApdu.byBytes[1] == 0))
+                    if ((responseApdu.byBytes[0] == 0x69) && (responseApdu.byBytes[1] == 0))
                     {
                         this.lblErrorMessage.Text = "Command not allowed (general)";
                     }
-                    if ((inputApdu.byBytes[0] == 0x69) && (inputApdu.byBytes[1] == 0x81))
+                    if ((responseApdu.byBytes[0] == 0x69) && (responseApdu.byBytes[1] == 0x81))
                     {
                         this.lblErrorMessage.Text = "Command incompatible with file structure";
                     }
-                    if ((inputApdu.byBytes[0] == 0x69) && (inputApdu.byBytes[1] == 0x82))
+                    if ((responseApdu.byBytes[0] == 0x69) && (responseApdu.byBytes[1] == 0x82))
                     {
                         this.lblErrorMessage.Text = "Security state not satisfied";
                     }
-                    if ((inputApdu.byBytes[0] == 0x69) && (inputApdu.byBytes[1] == 0x83))
+                    if ((responseApdu.byBytes[0] == 0x69) && (responseApdu.byBytes[1] == 0x83))
                     {
                         this.lblErrorMessage.Text = "Authentication method blocked";
                     }
-                    if ((inputApdu.byBytes[0] == 0x69) && (inputApdu.byBytes[1] == 0x84))
+                    if ((responseApdu.byBytes[0] == 0x69) && (responseApdu.byBytes[1] == 0x84))
                     {
                         this.lblErrorMessage.Text = "Referenced data reversibly blocked";
                     }
-                    if ((inputApdu.byBytes[0] == 0x69) && (inputApdu.byBytes[1] == 0x85))
+                    if ((responseApdu.byBytes[0] == 0x69) && (responseApdu.byBytes[1] == 0x85))
                     {
                         this.lblErrorMessage.Text = "Usage conditions not satisfied";
                     }
-                    if ((inputApdu.byBytes[0] == 0x69) && (inputApdu.byBytes[1] == 0x86))
+                    if ((responseApdu.byBytes[0] == 0x69) && (responseApdu.byBytes[1] == 0x86))
                     {
                         this.lblErrorMessage.Text = "Command not allowed (No EF selected)";
                     }
-                    if ((inputApdu.byBytes[0] == 0x69) && (inputApdu.byBytes[1] == 0x87))
+                    if ((responseApdu.byBytes[0] == 0x69) && (responseApdu.byBytes[1] == 0x87))
                     {
                         this.lblErrorMessage.Text = "Expected secure messaging data objects missing";
                     }
-                    if ((inputApdu.byBytes[0] == 0x69) && (inputApdu.byBytes[1] == 0x88))
+                    if ((responseApdu.byBytes[0] == 0x69) && (responseApdu.byBytes[1] == 0x88))
                     {
                         this.lblErrorMessage.Text = "Secure messaging data objects incorrect";
                     }
-                    if ((inputApdu.byBytes[0] == 0x6a) && (inputApdu.byBytes[1] == 0))
+                    if ((responseApdu.byBytes[0] == 0x6a) && (responseApdu.byBytes[1] == 0))
                     {
                         this.lblErrorMessage.Text = "Incorrect P1 or P2 parameters (general)";
                     }
-                    if ((inputApdu.byBytes[0] == 0x6a) && (inputApdu.byBytes[1] == 0x80))
+                    if ((responseApdu.byBytes[0] == 0x6a) && (responseApdu.byBytes[1] == 0x80))
                     {
                         this.lblErrorMessage.Text = "Parameters in the data portion are incorrect";
                     }
-                    if ((inputApdu.byBytes[0] == 0x6a) && (inputApdu.byBytes[1] == 0x81))
+                    if ((responseApdu.byBytes[0] == 0x6a) && (responseApdu.byBytes[1] == 0x81))
                     {
                         this.lblErrorMessage.Text = "Function not supported";
                     }
-                    if ((inputApdu.byBytes[0] == 0x6a) && (inputApdu.byBytes[1] == 0x82))
+                    if ((responseApdu.byBytes[0] == 0x6a) && (responseApdu.byBytes[1] == 0x82))
                     {
                         this.lblErrorMessage.Text = "File not found";
                     }
-                    if ((inputApdu.byBytes[0] == 0x6a) && (inputApdu.byBytes[1] == 0x83))
+                    if ((responseApdu.byBytes[0] == 0x6a) && (responseApdu.byBytes[1] == 0x83))
                     {
                         this.lblErrorMessage.Text = "Record not found";
                     }
-                    if ((inputApdu.byBytes[0] == 0x6a) && (inputApdu.byBytes[1] == 0x84))
+                    if ((responseApdu.byBytes[0] == 0x6a) && (responseApdu.byBytes[1] == 0x84))
                     {
                         this.lblErrorMessage.Text = "Insufficient memory";
                     }
-                    if ((inputApdu.byBytes[0] == 0x6a) && (inputApdu.byBytes[1] == 0x85))
+                    if ((responseApdu.byBytes[0] == 0x6a) && (responseApdu.byBytes[1] == 0x85))
                     {
                         this.lblErrorMessage.Text = "Lc inconsistent with TLV structure";
                     }
-                    if ((inputApdu.byBytes[0] == 0x6a) && (inputApdu.byBytes[1] == 0x86))
+                    if ((responseApdu.byBytes[0] == 0x6a) && (responseApdu.byBytes[1] == 0x86))
                     {
                         this.lblErrorMessage.Text = "Incorrect P1 or P2 parameter";
                     }
-                    if ((inputApdu.byBytes[0] == 0x6a) && (inputApdu.byBytes[1] == 0x87))
+                    if ((responseApdu.byBytes[0] == 0x6a) && (responseApdu.byBytes[1] == 0x87))
                     {
                         this.lblErrorMessage.Text = "Lc inconsistent with P1 or P2";
                     }
-                    if ((inputApdu.byBytes[0] == 0x6a) && (inputApdu.byBytes[1] == 0x88))
+                    if ((responseApdu.byBytes[0] == 0x6a) && (responseApdu.byBytes[1] == 0x88))
                     {
                         this.lblErrorMessage.Text = "Referenced data not found";
                     }
-                    if ((inputApdu.byBytes[0] == 0x6b) && (inputApdu.byBytes[1] == 0))
+                    if ((responseApdu.byBytes[0] == 0x6b) && (responseApdu.byBytes[1] == 0))
                     {
                         this.lblErrorMessage.Text = "Parameter 1 or 2 incorrect";
                     }
-                    if (inputApdu.byBytes[0] == 0x6c)
+                    if (responseApdu.byBytes[0] == 0x6c)
                     {
                         // For 6C xx the second byte is the length the card expects. For example 6C
                         // 10 reports 16.
-                        this.lblErrorMessage.Text = "Bad Length in Lc." + inputApdu.byBytes[1].ToString() + " is right length";
+                        this.lblErrorMessage.Text = "Bad Length in Lc." + responseApdu.byBytes[1].ToString() + " is right length";
                     }
-                    if ((inputApdu.byBytes[0] == 0x6d) && (inputApdu.byBytes[1] == 0))
+                    if ((responseApdu.byBytes[0] == 0x6d) && (responseApdu.byBytes[1] == 0))
                     {
                         this.lblErrorMessage.Text = "Command (instruction) not supported";
                     }
-                    if ((inputApdu.byBytes[0] == 0x6e) && (inputApdu.byBytes[1] == 0))
+                    if ((responseApdu.byBytes[0] == 0x6e) && (responseApdu.byBytes[1] == 0))
                     {
                         this.lblErrorMessage.Text = "Class not supported";
                     }
@@ -674,14 +674,14 @@ namespace readerdiag
             }
             // Success means the last two bytes of the reply are 90 00. Fewer than two bytes, or
             // any PC/SC error, count as failure.
-            if (((pcbRecvLength <= 1) || (scardResult != 0)) || ((inputApdu.byBytes[pcbRecvLength - 2] != 0x90) || (inputApdu.byBytes[pcbRecvLength - 1] != 0)))
+            if (((pcbRecvLength <= 1) || (scardResult != 0)) || ((responseApdu.byBytes[pcbRecvLength - 2] != 0x90) || (responseApdu.byBytes[pcbRecvLength - 1] != 0)))
             {
                 this.lblApduResult.Text = "ERROR";
                 // The code label shows the card's own SW1 SW2 when there was one; otherwise it
                 // shows "Check Reader" for a transport error.
                 if ((pcbRecvLength > 1) && (scardResult == 0))
                 {
-                    this.lblApduCode.Text = inputApdu.byBytes[pcbRecvLength - 2].ToString("X2") + " " + inputApdu.byBytes[pcbRecvLength - 1].ToString("X2");
+                    this.lblApduCode.Text = responseApdu.byBytes[pcbRecvLength - 2].ToString("X2") + " " + responseApdu.byBytes[pcbRecvLength - 1].ToString("X2");
                 }
                 else if (scardResult != 0)
                 {
